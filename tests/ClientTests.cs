@@ -1,12 +1,7 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
-using System.Threading;
-using System.Threading.Tasks;
 using Beldezo.Net.Client;
 using Beldezo.Net.Client.Http;
 using Beldezo.Net.Client.Protocol.DTO;
@@ -47,19 +42,19 @@ namespace Tests {
     }
 
     public class ClientTests: IClassFixture<StandIn> {
-        private readonly StandIn _standIn;
+        private readonly string _baseUrl;
         private readonly Client _client;
 
         public ClientTests(StandIn standIn) {
-            _standIn = standIn;
-            _client = new Client(StandIn.ApiKey, standIn.BaseUrl);
+            _baseUrl = standIn.BaseUrl;
+            _client = new Client(StandIn.ApiKey, _baseUrl);
         }
 
         private async Task<string> NewTemplate() =>
             (await _client.TemplateCreate(new TemplateCreateRequest<Sword> {Name = "Sword", Props = new Sword {Damage = 3}})).TemplateId;
 
-        private async Task<string> NewPlayer(string uniqueId) =>
-            (await _client.PlayerCreate(new PlayerCreateRequest {UniqueId = uniqueId})).PlayerId;
+        private async Task<string> NewPlayer(string uniqueId = null) =>
+            (await _client.PlayerCreate(new PlayerCreateRequest {UniqueId = uniqueId ?? Guid.NewGuid().ToString()})).PlayerId;
 
         private async Task<TemplateDTO<Sword>> Typed(string templateId) =>
             (await _client.TemplateGetListTyped<Sword>(new TemplateGetRequest())).Templates.Single(t => t.TemplateId == templateId);
@@ -67,22 +62,18 @@ namespace Tests {
         private async Task<string> Mint(string templateId, string playerId) =>
             (await _client.TokenMint(new TokenMintRequest<Sword> {TemplateId = templateId, PlayerId = playerId, Props = new Sword {Damage = 1}})).TokenId;
 
+        private static int Damage(object props) => ((JsonElement)props).GetProperty("Damage").GetInt32();
+
         private async Task<TokenDTO[]> Inventory(string playerId) =>
             (await _client.PlayerGetInventory(new PlayerGetInventoryRequest {PlayerId = playerId})).Tokens.ToArray();
 
         [Fact]
-        public async Task TemplateCreateListsTemplateUntyped() {
+        public async Task TemplateCreateIsListedUntypedAndTyped() {
             var id = await NewTemplate();
             var template = (await _client.TemplateGetList(new TemplateGetRequest())).Templates.Single(t => t.TemplateId == id);
-            Assert.Equal("Sword", template.Name);
-            Assert.Equal(3, ((JsonElement)template.Props).GetProperty("Damage").GetInt32());
-        }
-
-        [Fact]
-        public async Task TemplateGetListTypedGivesCallersProps() {
-            var template = await Typed(await NewTemplate());
-            Assert.Equal("Sword", template.Name);
-            Assert.Equal(3, template.Props.Damage);
+            Assert.Equal(("Sword", 3), (template.Name, Damage(template.Props)));
+            var typed = await Typed(id);
+            Assert.Equal(("Sword", 3), (typed.Name, typed.Props.Damage));
         }
 
         [Fact]
@@ -96,7 +87,7 @@ namespace Tests {
         public async Task PlayerCreateThenLookUpUniqueIdWithSpaceAndAmpersand() {
             var uniqueId = $"a b&c={Guid.NewGuid()}";
             var playerId = await NewPlayer(uniqueId);
-            Assert.False(string.IsNullOrEmpty(playerId));
+            Assert.NotEmpty(playerId);
             Assert.Equal(playerId, await _client.GetPlayerIdForUniqueId(uniqueId));
         }
 
@@ -120,24 +111,24 @@ namespace Tests {
         [Fact]
         public async Task TokenMintPutsTokenInInventory() {
             var templateId = await NewTemplate();
-            var playerId = await NewPlayer(Guid.NewGuid().ToString());
+            var playerId = await NewPlayer();
             var tokenId = await Mint(templateId, playerId);
             var token = Assert.Single(await Inventory(playerId));
-            Assert.Equal((tokenId, templateId, 1), (token.TokenId, token.TemplateId, ((JsonElement)token.Props).GetProperty("Damage").GetInt32()));
+            Assert.Equal((tokenId, templateId, 1), (token.TokenId, token.TemplateId, Damage(token.Props)));
         }
 
         [Fact]
         public async Task TokenMutateReplacesProps() {
-            var playerId = await NewPlayer(Guid.NewGuid().ToString());
+            var playerId = await NewPlayer();
             var tokenId = await Mint(await NewTemplate(), playerId);
             await _client.TokenMutate(new TokenMutateRequest {TokenId = tokenId, Props = new Sword {Damage = 5}});
-            Assert.Equal(5, ((JsonElement)Assert.Single(await Inventory(playerId)).Props).GetProperty("Damage").GetInt32());
+            Assert.Equal(5, Damage(Assert.Single(await Inventory(playerId)).Props));
         }
 
         [Fact]
         public async Task TokenBurnTakesTokenOutOfInventory() {
             var templateId = await NewTemplate();
-            var playerId = await NewPlayer(Guid.NewGuid().ToString());
+            var playerId = await NewPlayer();
             var kept = await Mint(templateId, playerId);
             var burnt = await Mint(templateId, playerId);
             Assert.Equal(burnt, (await _client.TokenBurn(new TokenBurnRequest {TokenId = burnt})).TokenId);
@@ -148,7 +139,7 @@ namespace Tests {
         public async Task ErrorStatusesBecomeClientException() {
             var error = await Assert.ThrowsAsync<BeldezoClientException>(() => _client.TokenBurn(new TokenBurnRequest {TokenId = "none"}));
             Assert.Equal("Unknown token id 'none'", error.Message);
-            var wrongKey = new Client("wrong-key", _standIn.BaseUrl);
+            var wrongKey = new Client("wrong-key", _baseUrl);
             error = await Assert.ThrowsAsync<BeldezoClientException>(() => wrongKey.TemplateGetList(new TemplateGetRequest()));
             Assert.StartsWith("Invalid api response code. StatusCode=Unauthorized", error.Message);
         }
