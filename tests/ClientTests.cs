@@ -26,14 +26,14 @@ namespace Tests {
             BaseUrl = $"http://127.0.0.1:{port}/";
             var args = new[] {"--urls", BaseUrl, "--ApiKey", ApiKey};
             new Thread(() => Assembly.Load("Server").EntryPoint.Invoke(null, new object[] {args})) {IsBackground = true}.Start();
-            for (var tries = 0; ; tries++) {
+            SpinWait.SpinUntil(() => {
                 try {
                     new TcpClient("127.0.0.1", port).Dispose();
-                    return;
-                } catch (SocketException) when (tries < 200) {
-                    Thread.Sleep(100);
+                    return true;
+                } catch (SocketException) {
+                    return false;
                 }
-            }
+            }, 20000);
         }
     }
 

@@ -30,7 +30,7 @@ string NewId() => Guid.NewGuid().ToString("N");
 app.MapPost("template/create", (TemplateBody body) => {
     if (string.IsNullOrEmpty(body.Name))
         throw new Exception("Name is empty");
-    var template = new Template { TemplateId = NewId(), Name = body.Name, Props = body.Props };
+    var template = new Template(NewId(), body.Name) { Props = body.Props };
     templates[template.TemplateId] = template;
     return new { templateId = template.TemplateId };
 });
@@ -55,9 +55,8 @@ app.MapGet("player/get-inventory", (string playerId) => {
 });
 
 app.MapPost("token/mint", (TokenBody body) => {
-    var token = new Token {
-        TokenId = NewId(), TemplateId = Find(templates, body.TemplateId, "template").TemplateId,
-        PlayerId = PlayerId(body.PlayerId), Props = body.Props
+    var token = new Token(NewId(), Find(templates, body.TemplateId, "template").TemplateId, PlayerId(body.PlayerId)) {
+        Props = body.Props
     };
     tokens[token.TokenId] = token;
     return new { tokenId = token.TokenId };
@@ -77,16 +76,10 @@ record TemplateBody(string TemplateId, string Name, object Props);
 record PlayerBody(string UniqueId);
 record TokenBody(string TokenId, string TemplateId, string PlayerId, object Props);
 
-class Template {
-    public string TemplateId { get; init; }
-    public string Name { get; init; }
+record Template(string TemplateId, string Name) {
     public object Props { get; set; }
 }
 
-class Token {
-    public string TokenId { get; init; }
-    public string TemplateId { get; init; }
-    [JsonIgnore]
-    public string PlayerId { get; init; }
+record Token(string TokenId, string TemplateId, [property: JsonIgnore] string PlayerId) {
     public object Props { get; set; }
 }
