@@ -19,9 +19,6 @@ namespace Beldezo.Net.Client {
         Task<string> GetPlayerIdForUniqueId(string uniqueId);
     }
 
-    /// <summary>
-    /// Thrown when the API answers with an error or with a status other than 200.
-    /// </summary>
     public class BeldezoClientException: Exception {
         public BeldezoClientException(string message) : base(message) {
         }
