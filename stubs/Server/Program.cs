@@ -18,7 +18,7 @@ app.Use(async (context, next) => {
         await next();
     } catch (Exception e) {
         context.Response.StatusCode = 500;
-        await context.Response.WriteAsJsonAsync(new { message = e.Message });
+        await context.Response.WriteAsJsonAsync(new {message = e.Message});
     }
 });
 
@@ -30,15 +30,15 @@ string NewId() => Guid.NewGuid().ToString("N");
 app.MapPost("template/create", (TemplateBody body) => {
     if (string.IsNullOrEmpty(body.Name))
         throw new Exception("Name is empty");
-    var template = new Template(NewId(), body.Name) { Props = body.Props };
+    var template = new Template(NewId(), body.Name) {Props = body.Props};
     templates[template.TemplateId] = template;
-    return new { templateId = template.TemplateId };
+    return new {templateId = template.TemplateId};
 });
 app.MapPut("template/mutate", (TemplateBody body) => {
     Find(templates, body.TemplateId, "template").Props = body.Props;
-    return new { templateId = body.TemplateId };
+    return new {templateId = body.TemplateId};
 });
-app.MapGet("template/get-all", () => new { templates = templates.Values });
+app.MapGet("template/get-all", () => new {templates = templates.Values});
 
 app.MapPost("player/create", (PlayerBody body) => {
     if (string.IsNullOrEmpty(body.UniqueId))
@@ -46,12 +46,12 @@ app.MapPost("player/create", (PlayerBody body) => {
     var playerId = NewId();
     if (!playerIds.TryAdd(body.UniqueId, playerId))
         throw new Exception($"A player already has unique id '{body.UniqueId}'");
-    return new { playerId };
+    return new {playerId};
 });
-app.MapGet("player/get-id", (string uniqueId) => new { playerId = playerIds.GetValueOrDefault(uniqueId) });
+app.MapGet("player/get-id", (string uniqueId) => new {playerId = playerIds.GetValueOrDefault(uniqueId)});
 app.MapGet("player/get-inventory", (string playerId) => {
     PlayerId(playerId);
-    return new { tokens = tokens.Values.Where(t => t.PlayerId == playerId).ToList() };
+    return new {tokens = tokens.Values.Where(t => t.PlayerId == playerId).ToList()};
 });
 
 app.MapPost("token/mint", (TokenBody body) => {
@@ -59,15 +59,15 @@ app.MapPost("token/mint", (TokenBody body) => {
         Props = body.Props
     };
     tokens[token.TokenId] = token;
-    return new { tokenId = token.TokenId };
+    return new {tokenId = token.TokenId};
 });
 app.MapPut("token/mutate", (TokenBody body) => {
     Find(tokens, body.TokenId, "token").Props = body.Props;
-    return new { tokenId = body.TokenId };
+    return new {tokenId = body.TokenId};
 });
 app.MapPost("token/burn", (TokenBody body) => {
     tokens.TryRemove(Find(tokens, body.TokenId, "token").TokenId, out _);
-    return new { tokenId = body.TokenId };
+    return new {tokenId = body.TokenId};
 });
 
 app.Run();
