@@ -24,7 +24,7 @@ namespace Tests {
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             BaseUrl = $"http://127.0.0.1:{port}/";
-            var args = new[] {"--urls", BaseUrl, "--ApiKey", ApiKey};
+            var args = new[] {"--urls", BaseUrl, "--ApiKey", ApiKey, "--Logging:LogLevel:Default", "Warning"};
             new Thread(() => Assembly.Load("Server").EntryPoint.Invoke(null, new object[] {args})) {IsBackground = true}.Start();
             SpinWait.SpinUntil(() => {
                 try {
