@@ -142,6 +142,7 @@ namespace Beldezo.Net.Client.Http {
                 Console.WriteLine("No api response");
                 throw new BeldezoClientException("No api response");
             }
+            using (res)
             switch (res.StatusCode) {
                 case System.Net.HttpStatusCode.OK:
                     Console.WriteLine("Response");
@@ -152,7 +153,12 @@ namespace Beldezo.Net.Client.Http {
                 case System.Net.HttpStatusCode.InternalServerError:
                     // This read uses default options, so the error field must match the name
                     // "message" exactly.
-                    var err = await res.Content.ReadFromJsonAsync<ErrorResponse>();
+                    ErrorResponse err;
+                    try {
+                        err = await res.Content.ReadFromJsonAsync<ErrorResponse>();
+                    } catch (JsonException) {
+                        goto default;
+                    }
                     Console.WriteLine("InternalServerError: {0}", err?.message);
                     throw new BeldezoClientException(err?.message);
                 default:
