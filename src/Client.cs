@@ -94,8 +94,7 @@ namespace Beldezo.Net.Client.Http {
             if (_playerUidToPid.ContainsKey(uniqueId))
                 return _playerUidToPid[uniqueId];
             var res = await CreateResponse<PlayerGetIdRequest, PlayerGetIdResponse>("get", "player/get-id", new PlayerGetIdRequest(uniqueId));
-            // The null check is already covered by IsNullOrEmpty.
-            if(res?.PlayerId != null && !string.IsNullOrEmpty(res.PlayerId))
+            if(!string.IsNullOrEmpty(res?.PlayerId))
                 _playerUidToPid[uniqueId] = res.PlayerId;
             return res?.PlayerId;
         }
